@@ -48,6 +48,17 @@ public class Jobs : IDisposable
     }
 
     [Fact]
+    public void BackFromTheWeaponTestAsksForTheMainMenu()
+    {
+        PlayerPrefs.SetInt("MenuTapped", 1);
+        scene.WeaponTest().OnClickGoBack();
+
+        Assert.Equal(0, PlayerPrefs.GetInt("MenuTapped"));
+        Assert.Equal(1, PlayerPrefs.GetInt("DemoTapped"));
+        Assert.Equal("MainMenu", SceneManager.loadedScene);
+    }
+
+    [Fact]
     public void LogInChecksTheReward()
     {
         LogIn("lee", "Lee");
@@ -185,16 +196,5 @@ public class Jobs : IDisposable
         Assert.Equal("market://details?id=com.example.tankrush", Application.openedURL);
         Assert.False(interstitial.Ad.activeSelf);
         Assert.Equal(clicks + 1, Clicks("tank-rush", clicks + 1));
-    }
-
-    [Fact]
-    public void BackFromTheWeaponTestAsksForTheMainMenu()
-    {
-        PlayerPrefs.SetInt("MenuTapped", 1);
-        scene.WeaponTest().OnClickGoBack();
-
-        Assert.Equal(0, PlayerPrefs.GetInt("MenuTapped"));
-        Assert.Equal(1, PlayerPrefs.GetInt("DemoTapped"));
-        Assert.Equal("MainMenu", SceneManager.loadedScene);
     }
 }
