@@ -12,6 +12,7 @@ public class AdCache : MonoBehaviour
 	[HideInInspector] private WWW[] InterstitialAd;
 	public string[] InterstitialAdTargetURL;
 	public bool[] InterstitialAdLoaded;
+	private int[] InterstitialAdResponseIndex;
 	private int CurrentInterstitialAd;
 	private JSONNode InterstitialResponseData;
 	int totalInterstitialAds = 0;
@@ -49,6 +50,7 @@ public class AdCache : MonoBehaviour
 		InterstitialAd = new WWW[count];
 		InterstitialAdTargetURL = new string[count];
 		InterstitialAdLoaded = new bool[count];
+		InterstitialAdResponseIndex = new int[count];
 
 		for (int i = 0; i < count; i++)
 		{
@@ -81,13 +83,14 @@ public class AdCache : MonoBehaviour
 
 	public string GetInterstitialAdSlug()
 	{
-		return InterstitialResponseData[CurrentInterstitialAd]["slug"];
+		return InterstitialResponseData[InterstitialAdResponseIndex[CurrentInterstitialAd]]["slug"];
 	}
 	
 	public IEnumerator FetchInterstitialAd()
 	{
 		WWW HTTPresponse = new WWW("https://more-games.example/more_games/?bundle_id=" + Application.identifier + "&platform=android&action=interstitial");
 		yield return HTTPresponse;
+		if (!string.IsNullOrEmpty(HTTPresponse.error)) yield break;
 
 		string responseArray = HTTPresponse.text;
 		responseArray = responseArray.Substring(1, responseArray.Length - 2);
@@ -121,6 +124,7 @@ public class AdCache : MonoBehaviour
 
 				if (AdType.Contains("image"))
 				{
+					InterstitialAdResponseIndex[InterstitialAdIndex] = iteration;
 					StartCoroutine("DownloadInterstitialAdImage", InterstitialAdIndex);
 					InterstitialAdIndex++;
 				}
@@ -133,11 +137,12 @@ public class AdCache : MonoBehaviour
 	public IEnumerator DownloadInterstitialAdImage(int index)
 	{
 		WWW downloadedImg = null;
-		downloadedImg = new WWW(InterstitialResponseData[index]["file"]);
+		downloadedImg = new WWW(InterstitialResponseData[InterstitialAdResponseIndex[index]]["file"]);
 
 		yield return downloadedImg;
 
-		LoadInterstitial(index, downloadedImg, InterstitialResponseData[index]["target_url"]);
+		if (string.IsNullOrEmpty(downloadedImg.error))
+			LoadInterstitial(index, downloadedImg, InterstitialResponseData[InterstitialAdResponseIndex[index]]["target_url"]);
 	}
 
 	public void LoadAdIcon(WWW imageData, string targetURL)
@@ -166,6 +171,7 @@ public class AdCache : MonoBehaviour
     {
         WWW HTTPresponse = new WWW("https://more-games.example/more_games/?bundle_id=" + Application.identifier + "&platform=android");
         yield return HTTPresponse;
+        if (!string.IsNullOrEmpty(HTTPresponse.error)) yield break;
 
         string responseArray = HTTPresponse.text;
         
@@ -184,6 +190,7 @@ public class AdCache : MonoBehaviour
 		downloadedImg = new WWW(AdIconResponseData[RandomResponse]["icon"]);
 
         yield return downloadedImg;
+        if (!string.IsNullOrEmpty(downloadedImg.error)) yield break;
 
         LoadAdIcon(downloadedImg, AdIconResponseData[RandomResponse]["link"]);
         if (FindObjectOfType<AdContainer>()) FindObjectOfType<AdContainer>().ShowAdIcon();

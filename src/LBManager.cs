@@ -48,7 +48,7 @@ public class LBManager : MonoBehaviour
         yield return www.SendWebRequest();
 
         if (www.isNetworkError || www.isHttpError){
-            StopCoroutine("FetchLeaderBoard");
+            yield break;
         }
 
         while (www.downloadProgress < 1f)
@@ -63,7 +63,7 @@ public class LBManager : MonoBehaviour
         lbData = JSON.Parse(www.downloadHandler.text);
 
         if (lbData.Count < 1){
-            StopCoroutine("FetchLeaderBoard");
+            yield break;
         }
 
         scrollerRect.sizeDelta = new Vector2( 0, 0.00055f * Mathf.Pow(lbData.Count , 2) + (45) * (lbData.Count)+ 5 );
@@ -99,7 +99,7 @@ public class LBManager : MonoBehaviour
         yield return www.SendWebRequest();
 
         if(www.isNetworkError || www.isHttpError){
-            StopCoroutine("FetchUser");
+            yield break;
         }
 
         while (www.downloadProgress < 1.0f)
@@ -109,7 +109,7 @@ public class LBManager : MonoBehaviour
 
         userData = JSON.Parse(www.downloadHandler.text);
         if(userData.Count < 1){
-            StopCoroutine("FetchUser");
+            yield break;
         }
 
         ConstructUser();

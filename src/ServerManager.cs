@@ -92,7 +92,7 @@ public class ServerManager : MonoBehaviour
         if (www.isNetworkError || www.isHttpError)
         {
             ServerLoggedIn = false;
-            StopCoroutine("_LogIn");
+            yield break;
         }
 
         while (www.downloadProgress < 1f)
@@ -130,7 +130,7 @@ public class ServerManager : MonoBehaviour
 
         if (www.isNetworkError || www.isHttpError)
         {
-            StopCoroutine("_RequestServerTime");
+            yield break;
         }
 
         while (www.downloadProgress < 1f)
@@ -190,7 +190,7 @@ public class ServerManager : MonoBehaviour
         if (www.isNetworkError || www.isHttpError)
         {
             ServerLog(www.error);
-            StopCoroutine("_UploadAvatar");
+            yield break;
         }
         else
         {
@@ -228,7 +228,7 @@ public class ServerManager : MonoBehaviour
 
         if (www.isNetworkError || www.isHttpError)
         {
-            StopCoroutine("_CheckReward");
+            yield break;
         }
 
         while (www.downloadProgress < 1f)
@@ -241,7 +241,7 @@ public class ServerManager : MonoBehaviour
 
         if (ResponseData.Count < 1)
         {
-            StopCoroutine("_CheckReward");
+            yield break;
         }
 
         
@@ -278,9 +278,9 @@ public class ServerManager : MonoBehaviour
 
         if (www.isNetworkError || www.isHttpError)
         {
-            StopCoroutine("_ClaimReward");
             MainMenu.Instance.Inform.text = "Sorry!\nWe are having issues retrieving data from Server\nPlease Check back later!";
             MainMenu.Instance.OK.SetActive(true);
+            yield break;
         }
         while (www.downloadProgress < 1f)
         {
@@ -295,9 +295,9 @@ public class ServerManager : MonoBehaviour
 
         if (ResponseData.Count < 1)
         {
-            StopCoroutine("_ClaimReward");
             MainMenu.Instance.Inform.text = "Sorry!\nWe are having issues retrieving data from Server\nPlease Check back later!";
             MainMenu.Instance.OK.SetActive(true);
+            yield break;
         }
         MainMenu.Instance.ClaimCoins(ResponseData["status"].AsBool);
         ServerLog("Reward Claimed " + ResponseData["status"].AsBool);

@@ -61,6 +61,12 @@ public class Jobs : IDisposable
     [Fact]
     public void LogInChecksTheReward()
     {
+        SignIn("lee", "Lee");
+        server.CheckReward();
+        Engine.Run(10);
+
+        Assert.False(server.pME.isUpdated);
+
         LogIn("lee", "Lee");
 
         Assert.True(server.ServerLoggedIn);
@@ -122,6 +128,12 @@ public class Jobs : IDisposable
     [Fact]
     public void RewardIsGivenOnceAndSorryWhenTheServerCannotBeReached()
     {
+        SignIn("cy", "Cy");
+        server.ClaimReward();
+        Engine.Run(10);
+
+        Assert.StartsWith("Sorry!", scene.menu.Inform.text);
+
         LogIn("cy", "Cy");
         var coins = PlayerPrefs.GetInt("Coins");
         server.ClaimReward();

@@ -78,8 +78,9 @@ public static class Server
                     case "isclaimed":
                         return Results.Json(player == null ? new object[0] : new[] { new { reward_claimed = player.claimed ? 1 : 0, rank = Rank(player) } });
                     case "claim":
-                        var given = player != null && !player.claimed;
-                        if (given) player.claimed = true;
+                        if (player == null) return Results.Json(new object[0]);
+                        var given = !player.claimed;
+                        player.claimed = true;
                         return Results.Json(new { status = given });
                 }
                 return Results.BadRequest();

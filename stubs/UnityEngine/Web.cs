@@ -22,7 +22,7 @@ namespace UnityEngine
         static readonly HttpClient client = new HttpClient();
         readonly Task task;
         internal int status;
-        internal string error;
+        public string error;
         public byte[] bytes { get; private set; }
         public string text => Encoding.UTF8.GetString(bytes);
 
