@@ -136,8 +136,7 @@ public class AdCache : MonoBehaviour
 
 	public IEnumerator DownloadInterstitialAdImage(int index)
 	{
-		WWW downloadedImg = null;
-		downloadedImg = new WWW(InterstitialResponseData[InterstitialAdResponseIndex[index]]["file"]);
+		WWW downloadedImg = new WWW(InterstitialResponseData[InterstitialAdResponseIndex[index]]["file"]);
 
 		yield return downloadedImg;
 
@@ -186,8 +185,7 @@ public class AdCache : MonoBehaviour
 
     public IEnumerator DownloadAdIconImage()
     {
-        WWW downloadedImg = null;
-		downloadedImg = new WWW(AdIconResponseData[RandomResponse]["icon"]);
+        WWW downloadedImg = new WWW(AdIconResponseData[RandomResponse]["icon"]);
 
         yield return downloadedImg;
         if (!string.IsNullOrEmpty(downloadedImg.error)) yield break;

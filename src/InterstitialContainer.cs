@@ -33,7 +33,7 @@ public class InterstitialContainer : MonoBehaviour
 			{
 				try
 				{
-					if (AdCache.Instance.InterstitialAdLoaded[PlayerPrefs.GetInt("CurrentInterstitialAd")] == true)
+					if (AdCache.Instance.InterstitialAdLoaded[PlayerPrefs.GetInt("CurrentInterstitialAd")])
 					{
 						AdCache.Instance.SetCurrentInterstitial(PlayerPrefs.GetInt("CurrentInterstitialAd"));
 

@@ -122,8 +122,8 @@ public class LBManager : MonoBehaviour
         {
 
             lbUserMe.transform.Find("Username").GetComponent<Text>().text = Social.localUser.userName;
-            lbUserMe.transform.GetChild(3).transform.Find("No.").GetComponent<Text>().text = (userData[0]["score"]);
-            lbUserMe.transform.GetChild(0).transform.Find("No.").GetComponent<Text>().text = (userData[0]["rank"]);
+            lbUserMe.transform.GetChild(3).transform.Find("No.").GetComponent<Text>().text = userData[0]["score"];
+            lbUserMe.transform.GetChild(0).transform.Find("No.").GetComponent<Text>().text = userData[0]["rank"];
             lbUserMe.transform.Find("Avatar").GetComponent<Image>().sprite = Sprite.Create(Social.localUser.image, new Rect(0, 0, Social.localUser.image.width, Social.localUser.image.height), new Vector2(0.5f, 0.5f), 100);
             lbUserMe.SetActive(true);
         }

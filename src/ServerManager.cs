@@ -170,9 +170,6 @@ public class ServerManager : MonoBehaviour
         // Getting Texture Bytes
         byte[] bytes = myimg.EncodeToPNG();
 
-        // Convert to Base64 String Encoded Text
-        string enc = System.Convert.ToBase64String(bytes);
-
         // Create a new form
         WWWForm form = new WWWForm();
         form.AddField("action","uploadavatar");
@@ -245,7 +242,7 @@ public class ServerManager : MonoBehaviour
         }
 
         
-        pME.Has_Claimed = ResponseData[0]["reward_claimed"].AsInt == 1 ? true : false;
+        pME.Has_Claimed = ResponseData[0]["reward_claimed"].AsInt == 1;
         pME.rank = ResponseData[0]["rank"].AsInt;
 
         pME.isUpdated = true;
